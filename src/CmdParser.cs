@@ -194,10 +194,10 @@ namespace Peltebex.KShell
                 {
                     val = parseBinaryData(s);
                 }
-                else if (parameter.ParameterType.IsByRef && typeof(byte) == parameter.ParameterType.GetElementType())
+                else if (parameter.ParameterType.IsByRef && typeof(sbyte) == parameter.ParameterType.GetElementType())
                 {
-                    // For by-ref byte parameters the value is parsed as SByte, so it must lie
-                    // within -128..127.
+                    // By-ref sbyte parameters (SmbusReadBlock dataLength) are parsed as SByte, so
+                    // the value must lie within -128..127.
                     int fromBase;
                     s = prepareInteger(s, out fromBase);
                     val = Convert.ToSByte(s, fromBase);
