@@ -216,12 +216,10 @@ internal class CmdLineEditor
             {
                 Line.Remove(temp_cursor - AC.ToRemove, AC.ToRemove);
                 Line.Insert(temp_cursor - AC.ToRemove, AC.ToReplace);
-
-                RefreshCmdLine(0);
-                DoEnd();
-                return;
+                temp_cursor += AC.ToReplace.Length - AC.ToRemove;
             }
             Console.Write(Prompt + Line.ToString());
+            Cursor = Line.Length;
             while (Cursor != temp_cursor)
             {
                 CursorLeft();
