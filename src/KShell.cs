@@ -5,8 +5,6 @@ using Peltebex.KEApi;
 
 using Mono.Options;
 
-using Readline;
-
 namespace Peltebex.KShell
 {
 	class KShell
