@@ -106,7 +106,7 @@ internal class CmdLineEditor
             if (Line.ToString().Trim().Length > 0)
             {
                 // History holds at most HistoryMax (100) lines; the oldest is dropped first.
-                if (History.Count == HistoryMax) {
+                while (History.Count >= HistoryMax) {
                     History.RemoveAt(0);
                 }
                 // The builder itself is stored, not a copy, so Line is replaced with a new one
@@ -235,8 +235,8 @@ internal class CmdLineEditor
             // command name.
             Line.Insert(Cursor - AC.ToRemove, cmds[0] + " ");
             RefreshCmdLine(l);
-            // The cursor moves right past the name only; the trailing space lies beyond it.
-            for (int i = 0; i < cmds[0].Length; i++)
+            // The cursor moves from the end of the typed word past the name and its trailing space.
+            for (int i = 0; i < cmds[0].Length + 1 - AC.ToRemove; i++)
             {
                 CursorRight();
             }
@@ -290,9 +290,7 @@ internal class CmdLineEditor
         else if (HistoryPointer == History.Count - 2)
         {
             ++HistoryPointer;
-            // The last entry is used directly, not copied, so edits to it also change that history
-            // item.
-            Line = History[HistoryPointer];
+            Line = new StringBuilder(History[HistoryPointer].ToString());
         }
         else if (HistoryPointer >= 0)
         {

@@ -221,6 +221,11 @@ namespace Peltebex.KShell
             {
                 throw new CmdParserException(String.Format("'{0}' cannot fit in an Int32 param {1}", s, parameter.Name));
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                // Convert throws this for an empty number, e.g. a bare "0x".
+                throw new CmdParserException(String.Format("cannot convert '{0}' to {1} (int)", s, parameter.Name));
+            }
             return val;
         }
 

@@ -36,6 +36,9 @@ namespace Peltebex.KShell
 
 		private readonly static KShell instance = new KShell();
 
+		// Kept in a static field so the collector doesn't free the delegate that native code calls.
+		private readonly static HandlerRoutine ctrlHandler = new HandlerRoutine(ConsoleCtrlCheck);
+
 		public static KShell Instance {
 			get { return instance; }
 		}
@@ -48,7 +51,7 @@ namespace Peltebex.KShell
 			// On Unix no handler is registered, so Ctrl+C there skips KEApiLibUnInitialize.
 			if (Environment.OSVersion.Platform != PlatformID.Unix) {
 				// This doesn't work on Mono
-				SetConsoleCtrlHandler(new HandlerRoutine(ConsoleCtrlCheck), true);
+				SetConsoleCtrlHandler(ctrlHandler, true);
 			}
 
 			bool show_help = false;

@@ -81,6 +81,7 @@ namespace Peltebex.KShell.Tests
                 "NoSuchCommand",
                 "GetStorageSize",
                 "GetStorageSize zz",
+                "GetStorageSize 0x",
                 "SetBacklightValue 0 99999999999",
                 @"StorageWrite 0 0 \xZZ 1",
                 "StorageWrite 0 0 'a' 1",
@@ -90,6 +91,7 @@ namespace Peltebex.KShell.Tests
             Assert.Contains("No such command: 'NoSuchCommand'", output);
             Assert.Contains("Usage: 'GetStorageSize <storageNr>'", output);
             Assert.Contains("cannot convert 'zz' to storageNr", output);
+            Assert.Contains("cannot convert '' to storageNr", output);
             Assert.Contains("'99999999999' cannot fit in an Int32 param value", output);
             Assert.Contains(@"incorrect byte-value format (\xHH) in data: '\xZZ'", output);
             Assert.Contains("byte-array must not contain quotes: ''a''", output);
