@@ -50,7 +50,7 @@ namespace Peltebex.KShell
                 // when there are several candidates.
                 var result = Match(KEApiFactory.Instance.GetAll(), words[0]);
                 ToRemove = words[0].Length;
-                ToReplace = GetLongestCommonSubstring(result);
+                ToReplace = GetLongestCommonPrefix(result);
                 return result.ToArray();
             }
             else
@@ -93,19 +93,18 @@ namespace Peltebex.KShell
         }
 
         /// <summary>
-        /// Despite its name, this computes the longest common prefix. E.g. "getA","getB" give
-        /// "get".
+        /// The longest common prefix of names. E.g. "getA","getB" give "get".
         /// </summary>
-        private static string GetLongestCommonSubstring(IEnumerable<string> x)
+        private static string GetLongestCommonPrefix(IEnumerable<string> names)
         {
-            string res = x.FirstOrDefault();
+            string res = names.FirstOrDefault();
             if (res == null)
             {
                 return "";
             }
-            foreach (string i in x)
+            foreach (string name in names)
             {
-                while (!i.StartsWith(res))
+                while (!name.StartsWith(res))
                 {
                     res = res.Substring(0, res.Length - 1);
                     if (res == "")
