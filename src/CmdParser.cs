@@ -33,8 +33,7 @@ namespace Peltebex.KShell
         {
             // Only parameters with IsIn set count as inputs; others are outputs filled in by the
             // call.
-            var cmdparams = command.Method.GetParameters().Where(x => x.IsIn).Select(x => "<" + x.Name + ">").ToArray();
-            return cmdparams.ToArray();
+            return command.Method.GetParameters().Where(x => x.IsIn).Select(x => "<" + x.Name + ">").ToArray();
         }
 
         public uint Execute()
@@ -106,7 +105,7 @@ namespace Peltebex.KShell
         private static byte[] parseBinaryData(string s)
         {
             List<byte> ret = new List<byte>();
-            char[] s2 = s.ToCharArray() ;
+            char[] chars = s.ToCharArray() ;
 
             // it must not start with quotes
             if (s.StartsWith("\"") || s.StartsWith("'"))
@@ -115,19 +114,19 @@ namespace Peltebex.KShell
             }
 
             // parse escape sequence, like \x01
-            for (int i = 0; i < s2.Length; ++i)
+            for (int i = 0; i < chars.Length; ++i)
             {
-                if (s2[i] == '\\')
+                if (chars[i] == '\\')
                 {
                     // An escape is exactly four characters, "\xHH"; e.g. "a\x41" gives bytes 0x61,
                     // 0x41.
-                    if (((i + 4) <= s2.Length) && (s2[i + 1] == 'x' || s2[i + 1] == 'X'))
+                    if (((i + 4) <= chars.Length) && (chars[i + 1] == 'x' || chars[i + 1] == 'X'))
                     {
-                        StringBuilder s3 = new StringBuilder();
-                        s3.Append(s2[i + 2]).Append(s2[i + 3]);
+                        StringBuilder hexDigits = new StringBuilder();
+                        hexDigits.Append(chars[i + 2]).Append(chars[i + 3]);
                         try
                         {
-                            ret.Add(Convert.ToByte(s3.ToString(), 16));
+                            ret.Add(Convert.ToByte(hexDigits.ToString(), 16));
                         }
                         catch (FormatException)
                         {
@@ -148,7 +147,7 @@ namespace Peltebex.KShell
                 {
                     // Each plain character becomes a single byte, so a character above 255 raises
                     // OverflowException, which is not caught here.
-                    ret.Add(Convert.ToByte(s2[i]));
+                    ret.Add(Convert.ToByte(chars[i]));
                 }
             }
             return ret.ToArray();
