@@ -263,10 +263,10 @@ namespace Peltebex.KShell
                 // Passed by ref, so the dataLength output is the value left after the call and may
                 // differ from the requested length, while data keeps its requested size.
                 sbyte dataLength = (sbyte)inputs["dataLength"];
-                // The value must be unboxed as sbyte before it is widened to int, because a direct
-                // (int) cast of a boxed sbyte throws. This caps the buffer at 127 bytes, and a
-                // negative length makes the array allocation throw OverflowException.
-                byte[] data = new byte[(int)(sbyte)inputs["dataLength"]];
+                // The value must be unboxed as sbyte, because an (int) cast of a boxed sbyte
+                // throws. This caps the buffer at 127 bytes, and a negative length makes the array
+                // allocation throw OverflowException.
+                byte[] data = new byte[(sbyte)inputs["dataLength"]];
                 uint ret = KEApiCS.KEApiSmbusReadBlock((int)inputs["smbusNr"], (byte)inputs["smbusAddress"], (byte)inputs["command"], data, ref dataLength);
                 outputs.Add("data", data);
                 outputs.Add("dataLength", dataLength);
