@@ -229,12 +229,12 @@ internal class CmdLineEditor
         {
             // The old length is passed to RefreshCmdLine so leftover characters from the longer
             // old text are blanked out.
-            int l = Line.Length;
+            int oldLength = Line.Length;
             Line.Remove(Cursor - AC.ToRemove, AC.ToRemove);
             // A trailing space is added so the next Tab completes parameters rather than the
             // command name.
             Line.Insert(Cursor - AC.ToRemove, cmds[0] + " ");
-            RefreshCmdLine(l);
+            RefreshCmdLine(oldLength);
             // The cursor moves from the end of the typed word past the name and its trailing space.
             for (int i = 0; i < cmds[0].Length + 1 - AC.ToRemove; i++)
             {
