@@ -9,7 +9,7 @@ namespace Peltebex.KShell
 {
     public class KEApiCommand
     {
-        const string KEAPI_PEFIX = "KEApi";
+        const string KEAPI_PREFIX = "KEApi";
         string name;     // GetStringDescriptor
         string key;      // getstringdescriptor
         string abbr;     // gsd
@@ -46,7 +46,7 @@ namespace Peltebex.KShell
 
             // GetMethod returns null when KEApiCS has no public method named "KEApi" + name, so
             // Method can be null; name is not checked against it.
-            this.methodInfo = typeof(KEApiCS).GetMethod(KEAPI_PEFIX + name);
+            this.methodInfo = typeof(KEApiCS).GetMethod(KEAPI_PREFIX + name);
         }
 
         static string GetAbbr(string word)
